@@ -105,35 +105,35 @@ namespace BobiPocketPC
 					{	
 						case LevelObjects.Bobi:
 							if (direction == ElementDirections.left)
-							{	retval =  (animation == 0 ? BobiGame.RootPath + @"Graph\bobi-l1.bmp" : BobiGame.RootPath + @"Graph\bobi-l2.bmp");
+							{	retval =  (animation == 0 ? BobiGame.RootPath + @"Graph/bobi-l1.bmp" : BobiGame.RootPath + @"Graph/bobi-l2.bmp");
 								break;
 							}
-							retval =  (animation == 0 ? BobiGame.RootPath + @"Graph\bobi-r1.bmp" : BobiGame.RootPath + @"Graph\bobi-r2.bmp");
+							retval =  (animation == 0 ? BobiGame.RootPath + @"Graph/bobi-r1.bmp" : BobiGame.RootPath + @"Graph/bobi-r2.bmp");
 							break;
 
 						case LevelObjects.Door:
-							retval =  BobiGame.RootPath + @"Graph\door.bmp";
+							retval =  BobiGame.RootPath + @"Graph/door.bmp";
 							break;
 
 						case LevelObjects.Floor:
-							retval =  BobiGame.RootPath + @"Graph\floor.bmp";
+							retval =  BobiGame.RootPath + @"Graph/floor.bmp";
 							break;
 
 						case LevelObjects.Gold:
-							retval =  BobiGame.RootPath + @"Graph\gold.bmp";
+							retval =  BobiGame.RootPath + @"Graph/gold.bmp";
 							break;
 
 						case LevelObjects.Plate:
-							retval =  BobiGame.RootPath + @"Graph\plate.bmp";
+							retval =  BobiGame.RootPath + @"Graph/plate.bmp";
 							break;
 
 						case LevelObjects.Spin:
-							retval =  BobiGame.RootPath + @"Graph\spin.bmp";
+							retval =  BobiGame.RootPath + @"Graph/spin.bmp";
 							break;
 
 						case LevelObjects.VanishFloorOff:
 						case LevelObjects.VanishFloorOn:
-							retval =  BobiGame.RootPath + @"Graph\Vanish.bmp";
+							retval =  BobiGame.RootPath + @"Graph/Vanish.bmp";
 							break;
 					}
 					return retval;
@@ -335,10 +335,10 @@ namespace BobiPocketPC
 		/// Strips the build output folders from the assembly location so that Graph, Sound and
 		/// Levels resolve next to the project root in both debug and deployed layouts.
 		/// </summary>
-		public static string RootPath					= Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase.Replace(@"\BobiApp\bin\Debug", "").Replace("BobiPocketPC.exe", "") + @"\").Replace("\\source\\", "\\") + Path.DirectorySeparatorChar;
-		public static string LastSaveFile					= RootPath + @"Levels\LastSave.txt";
+		public static string RootPath					= Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location.Replace(@"\BobiApp\bin\Debug", "").Replace("BobiPocketPC.exe", "") + @"\").Replace("\\source\\", "\\") + Path.DirectorySeparatorChar;
+		public static string LastSaveFile					= RootPath + @"Levels/LastSave.txt";
 		public static string LevelFile					= DefaultLevelFile;
-		public static string DefaultLevelFile				= RootPath + @"Levels\bobi-bk-orig-levels.txt";
+		public static string DefaultLevelFile				= RootPath + @"Levels/bobi-bk-orig-levels.txt";
 		public static Array CurLevel					= Array.CreateInstance(typeof(LevelObjects), 64, 64);
 		public static ArrayList VanishFloors					= new ArrayList();
 		public static ArrayList GoldArray					= new ArrayList();
@@ -354,11 +354,11 @@ namespace BobiPocketPC
 		{	string WavFile = RootPath; 
 			Helpers.PlaySoundFlags flags = Helpers.PlaySoundFlags.SND_SYNC;
 			switch (e)
-			{	case BobiEvents.Gold:		WavFile += @"Sound\gold.wav";		break;
-				case BobiEvents.Step:		WavFile += @"Sound\step.wav";		flags |= Helpers.PlaySoundFlags.SND_NOSTOP; break;
-				case BobiEvents.Spin:		WavFile += @"Sound\spin.wav";		break;
-				case BobiEvents.NextLevel:	WavFile += @"Sound\next-level.wav";	break;
-				case BobiEvents.PrevLevel:	WavFile += @"Sound\prev-level.wav";	break;
+			{	case BobiEvents.Gold:		WavFile += @"Sound/gold.wav";		break;
+				case BobiEvents.Step:		WavFile += @"Sound/step.wav";		flags |= Helpers.PlaySoundFlags.SND_NOSTOP; break;
+				case BobiEvents.Spin:		WavFile += @"Sound/spin.wav";		break;
+				case BobiEvents.NextLevel:	WavFile += @"Sound/next-level.wav";	break;
+				case BobiEvents.PrevLevel:	WavFile += @"Sound/prev-level.wav";	break;
 			}
 			Helpers.PlaySound(WavFile, IntPtr.Zero, Helpers.PlaySoundFlags.SND_ASYNC | Helpers.PlaySoundFlags.SND_FILENAME | flags);
 		}

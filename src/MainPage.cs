@@ -33,12 +33,15 @@ namespace BobiPocketPC
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
-			pictureBoxVeldevex.Image = new System.Drawing.Bitmap ( BobiGame.RootPath + @"Graph\veldevex.bmp" );
+			pictureBoxVeldevex.Image = new System.Drawing.Bitmap ( BobiGame.RootPath + @"Graph/veldevex.bmp" );
 			// MParent must be set before LoadConfig and LoadLevel, which run later in this
 			// constructor.
 			BobiGame.MParent = this;
 			BobiGame.LoadConfig ();
 			Show ();
+			// Showing the form does not resize it here as it does on the device, so the picture is
+			// laid out once by hand.
+			MainPage_Resize ( this, EventArgs.Empty );
 			// Only an existing autosave triggers the prompt; otherwise LevelFile keeps whatever
 			// LoadConfig left in it.
 			if( System.IO.File.Exists ( BobiGame.LastSaveFile ) )
@@ -270,7 +273,7 @@ namespace BobiPocketPC
 			OpenFileDialog openFileDialog1 = new OpenFileDialog();
 
 			openFileDialog1.Filter = "Bobi PC level files|*.txt" ;
-			openFileDialog1.InitialDirectory = BobiGame.RootPath + @"Levels\"  ;
+			openFileDialog1.InitialDirectory = BobiGame.RootPath + @"Levels/"  ;
 			if(openFileDialog1.ShowDialog() == DialogResult.OK )
 				if( openFileDialog1.FileName != "")
 				{
@@ -289,7 +292,7 @@ namespace BobiPocketPC
 		{
 			SaveFileDialog SaveFileDialog1 = new SaveFileDialog();
 			SaveFileDialog1.Filter = "Bobi PC level files|*.txt" ;
-			SaveFileDialog1.InitialDirectory = BobiGame.RootPath + @"Levels\"  ;
+			SaveFileDialog1.InitialDirectory = BobiGame.RootPath + @"Levels/"  ;
 			// Suggests a name built from today's date and the current level, e.g.
 			// MySave-20240105-Level-3.txt.
 			SaveFileDialog1.FileName = "MySave-" + System.DateTime.Now.ToString("yyyyMMdd") + "-Level-" + BobiGame.Level + ".txt";
