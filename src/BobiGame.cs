@@ -809,11 +809,21 @@ namespace BobiPocketPC
 		#endregion
 
 		#region Config
+		/// <summary>
+		/// The level file being played is kept under the current user's key; without one LevelFile
+		/// stays as it is.
+		/// </summary>
 		public static void LoadConfig()
-		{
+		{	RegistryKey Key = Registry.CurrentUser.OpenSubKey(@"Software\BobiPocketPC");
+			if (Key != null)
+			{	LevelFile = (string)Key.GetValue("LevelFile", LevelFile);
+				Key.Close();
+			}
 		}
 		public static void SaveConfig()
-		{
+		{	RegistryKey Key = Registry.CurrentUser.CreateSubKey(@"Software\BobiPocketPC");
+			Key.SetValue("LevelFile", LevelFile);
+			Key.Close();
 		}
 		#endregion
 

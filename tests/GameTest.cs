@@ -14,6 +14,7 @@ namespace BobiPocketPC.Tests
 	public abstract class GameTest : IDisposable
 	{
 		private readonly List<MainPage> pages = new List<MainPage>();
+		private readonly List<Timer> timers = new List<Timer>();
 
 		/// <summary>
 		/// A new run starts from the statics a new process has. With no answer there is no
@@ -60,7 +61,7 @@ namespace BobiPocketPC.Tests
 		/// Each answer is given to the next modal box that opens, in order; the box is closed
 		/// after its answer if the answer left it open.
 		/// </summary>
-		protected static void Answer(params Action<Form>[] answers)
+		protected void Answer(params Action<Form>[] answers)
 		{
 			Queue<Action<Form>> left = new Queue<Action<Form>>(answers);
 			Form last = null;
@@ -80,10 +81,30 @@ namespace BobiPocketPC.Tests
 					}
 			};
 			timer.Enabled = true;
+			timers.Add(timer);
+		}
+
+		/// <summary>
+		/// Types a path into a file dialog's name box and presses its Open or Save button.
+		/// </summary>
+		protected static void PickFile(Form box, string path)
+		{
+			FileNameBox(box).Text = path;
+			box.AcceptButton.PerformClick();
+		}
+
+		protected static ComboBox FileNameBox(Form box)
+		{
+			foreach (Control control in box.Controls)
+				if (control.GetType() == typeof(ComboBox) && ((ComboBox)control).DropDownStyle == ComboBoxStyle.DropDown)
+					return (ComboBox)control;
+			return null;
 		}
 
 		public void Dispose()
 		{
+			foreach (Timer timer in timers)
+				timer.Enabled = false;
 			foreach (MainPage page in pages)
 			{
 				page.GameTimer.Enabled = false;
