@@ -34,6 +34,14 @@ namespace BobiPocketPC.Tests
 			return page;
 		}
 
+		protected static BobiGame.BobiElement Bobi { get { return BobiGame.Bobi; } }
+
+		protected static void LoadLevel(int level)
+		{
+			BobiGame.Level = level;
+			BobiGame.LoadLevel();
+		}
+
 		protected static void Hold(MainPage page, Keys key, int ticks)
 		{
 			Call(page, "MainPage_KeyDown", page, new KeyEventArgs(key));
