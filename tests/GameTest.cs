@@ -17,6 +17,15 @@ namespace BobiPocketPC.Tests
 		private readonly List<Timer> timers = new List<Timer>();
 
 		/// <summary>
+		/// Each test begins with the default level file as the stored configuration.
+		/// </summary>
+		protected GameTest()
+		{
+			BobiGame.LevelFile = BobiGame.DefaultLevelFile;
+			BobiGame.SaveConfig();
+		}
+
+		/// <summary>
 		/// A new run starts from the statics a new process has. With no answer there is no
 		/// autosave, so no question is asked.
 		/// </summary>
