@@ -68,6 +68,15 @@ namespace BobiPocketPC.Tests
 			Assert.True(page.GameTimer.Enabled);
 		}
 
+		/// <summary>
+		/// What a saved game keeps: level, hero position and facing, plate position and direction,
+		/// gold left.
+		/// </summary>
+		static int[] SavedState()
+		{
+			return new int[] { BobiGame.Level, Bobi.x, Bobi.y, (int)Bobi.direction, BobiGame.Plate.x, (int)BobiGame.Plate.direction, BobiGame.LeftGolds };
+		}
+
 		[Fact]
 		public void SavedGameIsWrittenAndLoadedBackThroughTheDialogs()
 		{
@@ -79,7 +88,7 @@ namespace BobiPocketPC.Tests
 				Hold(page, Keys.Right, 1);
 				Tick(13);
 				Click(page, "menuItemPauseResume");
-				int[] state = { BobiGame.Level, Bobi.x, Bobi.y, (int)Bobi.direction, BobiGame.Plate.x, (int)BobiGame.Plate.direction, BobiGame.LeftGolds };
+				int[] state = SavedState();
 				Assert.Equal(new[] { 2, 2, 15, 1, 14, -1, 2 }, state);
 
 				string suggested = null, told = null;
@@ -92,7 +101,7 @@ namespace BobiPocketPC.Tests
 				Click(page, "menuItemNewGame");
 				Answer(box => PickFile(box, saved));
 				Click(page, "menuItemLoadGame");
-				Assert.Equal(state, new int[] { BobiGame.Level, Bobi.x, Bobi.y, (int)Bobi.direction, BobiGame.Plate.x, (int)BobiGame.Plate.direction, BobiGame.LeftGolds });
+				Assert.Equal(state, SavedState());
 				Assert.Equal(BobiGame.DefaultLevelFile, BobiGame.LevelFile);
 			}
 			finally
