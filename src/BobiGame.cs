@@ -93,7 +93,8 @@ namespace BobiPocketPC
 					this.Control = null;
 				}
 				if (this.Picture != null)
-				{	this.Picture.Dispose();
+				{	this.Picture.Image.Dispose();
+					this.Picture.Dispose();
 					this.Picture = null;
 				}
 			}
@@ -212,12 +213,16 @@ namespace BobiPocketPC
 				{	CurLevel.SetValue(this.type, this.x, this.y);}
 				this.ReplacePicture();
 				// A level lists two P cells, the start and end of the plate route. Once GoToX is
-				// set, the second P is still written into the grid, but no picture is added, so
-				// only one plate is drawn.
+				// set, the second P is still written into the grid, but its picture is disposed
+				// instead of added, so only one plate is drawn.
 				if (!(this.type == LevelObjects.Plate && Plate.GoToX >= 0))
 				{	BobiGame.MParent.groupBoxGame.Controls.Add(this.Picture);
 					if (this.type == LevelObjects.Bobi)
 						BobiGame.MParent.groupBoxGame.Controls[BobiGame.MParent.groupBoxGame.Controls.Count-1].BringToFront();
+				}
+				else
+				{	this.Picture.Image.Dispose();
+					this.Picture.Dispose();
 				}
 			}
 
@@ -337,8 +342,8 @@ namespace BobiPocketPC
 		/// </summary>
 		public static string RootPath					= Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location.Replace(@"\BobiApp\bin\Debug", "").Replace("BobiPocketPC.exe", "") + @"\").Replace("\\source\\", "\\") + Path.DirectorySeparatorChar;
 		public static string LastSaveFile					= RootPath + @"Levels/LastSave.txt";
-		public static string LevelFile					= DefaultLevelFile;
 		public static string DefaultLevelFile				= RootPath + @"Levels/bobi-bk-orig-levels.txt";
+		public static string LevelFile					= DefaultLevelFile;
 		public static Array CurLevel					= Array.CreateInstance(typeof(LevelObjects), 64, 64);
 		public static ArrayList VanishFloors					= new ArrayList();
 		public static ArrayList GoldArray					= new ArrayList();
@@ -378,7 +383,10 @@ namespace BobiPocketPC
 			Plate.type = LevelObjects.Plate;
 			/* wipe form controls*/
 			for (int i = BobiGame.MParent.groupBoxGame.Controls.Count-1; i >= 0; i--)
-			{	BobiGame.MParent.groupBoxGame.Controls.RemoveAt(i);}
+			{	PictureBox Old = (PictureBox)BobiGame.MParent.groupBoxGame.Controls[i];
+				BobiGame.MParent.groupBoxGame.Controls.RemoveAt(i);
+				Old.Image.Dispose();
+				Old.Dispose();}
 			for (int x = CurLevel.GetLowerBound(0); x <= CurLevel.GetUpperBound(0); x++)
 				for (int y = CurLevel.GetLowerBound(1); y <= CurLevel.GetUpperBound(1); y++)
 					CurLevel.SetValue(LevelObjects.none, x, y);
@@ -655,7 +663,9 @@ namespace BobiPocketPC
 						LoadLevel();
 						break;
 				}
+				Image OldImage = Bobi.Picture.Image;
 				Bobi.Picture.Image = new Bitmap(Bobi.FileName);
+				OldImage.Dispose();
 				Bobi.ReplacePicture();
 			}
 

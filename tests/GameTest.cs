@@ -33,7 +33,9 @@ namespace BobiPocketPC.Tests
 		{
 			BobiGame.Level = 1;
 			BobiGame.IsPaused = false;
-			BobiGame.LevelFile = null;
+			BobiGame.LevelFile = BobiGame.DefaultLevelFile;
+			BobiGame.Bobi = new BobiGame.BobiElement();
+			BobiGame.Plate = new BobiGame.BobiElement();
 			if (answer == null)
 				File.Delete(BobiGame.LastSaveFile);
 			else
