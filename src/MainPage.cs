@@ -325,8 +325,6 @@ namespace BobiPocketPC
 
 		private void MainPage_Resize(object sender, System.EventArgs e)
 		{
-			System.Windows.Forms.Control con = (System.Windows.Forms.Control)sender; // automatic cast
-
 			// The game panel is re-laid out first, then the picture is pinned to the bottom-right
 			// corner just above the status bar.
 			BobiGame.LocateGameBox ();
