@@ -507,7 +507,7 @@ namespace BobiPocketPC
 										// Only a route without a saved direction gets a default:
 										// horizontal when the two P cells differ in x, otherwise
 										// vertical.
-										if (Plate.direction == 0)
+										if (Plate.direction == ElementDirections.none)
 										{	if (Plate.GoToX != Plate.GoFromX)
 											{	Plate.direction = ElementDirections.right;}
 											else
@@ -559,7 +559,7 @@ namespace BobiPocketPC
 				F.WriteLine(@"level=1,begin");
 				F.WriteLine(@"w=" + LevelWidth.ToString());
 				F.WriteLine(@"h=" + LevelHeight.ToString());
-				F.WriteLine(@"LevelFile=" + LevelFile.ToString());
+				F.WriteLine(@"LevelFile=" + LevelFile);
 				F.WriteLine(@"LevelCurrent=" + Level.ToString());
 				F.WriteLine(@"VanishFloorCurrent=" + VanishFloorCurrent.ToString());
 				F.WriteLine(@"VanishFloorCounter=" + VanishFloorCounter.ToString());
